@@ -22,7 +22,7 @@ namespace AndroipWinApp
 
         public static int getStringCount(String val, String searchVal) {
             int count = 0;
-            int ind_tmp = 0;
+            int ind_tmp = -1;
             while (val.IndexOf(searchVal, ind_tmp + 1) > -1) {
                 ind_tmp = val.IndexOf(searchVal, ind_tmp + 1);
                 count++;

@@ -15,4 +15,10 @@ namespace AndroipWinApp
 
     internal delegate void ChannelDelegate(ChannelVisual cv);
 
+    class srvChannel
+    {
+        public int ChannelID = 0;
+        public String ChannelName = "";
+    }
+
 }

@@ -147,6 +147,7 @@ namespace AndroipWinApp
                     playing = false;
                     try
                     {
+                        PcmPlayer.Dispose();
                         PcmPlayer = null;
                         bufferdprovider.ClearBuffer();
                         memTemp.Position = 0;

@@ -208,7 +208,7 @@ namespace CalriNia
             }
             else
             {
-                key = ""[1];
+                key = '\0';
                 return key;
             }
         }
@@ -788,7 +788,7 @@ namespace CalriNia
             TLTutari = SayiDegeri.Substring(0, SayiDegeri.IndexOf(','));
             KurusTutari = SayiDegeri.Substring(SayiDegeri.IndexOf(',') + 1, 2);
 
-            String[] birler = { "", "BİR", "İKİ", "Üç", "DÖRT", "BEŞ", "ALTI", "YEDİ", "SEKİZ", "DOKUZ" };
+            String[] birler = { "", "BİR", "İKİ", "ÜÇ", "DÖRT", "BEŞ", "ALTI", "YEDİ", "SEKİZ", "DOKUZ" };
             String[] onlar = { "", "ON", "YİRMİ", "OTUZ", "KIRK", "ELLİ", "ALTMIŞ", "YETMİŞ", "SEKSEN", "DOKSAN" };
             String[] ussalk = { "KATRİLYON", "TRİLYON", "MİLYAR", "MİLYON", "BİN", "" };
             int grupSayisi = 6;
