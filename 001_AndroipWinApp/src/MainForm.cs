@@ -18,6 +18,7 @@ namespace AndroipWinApp
         public Dictionary<int, ChannelVisual> Channels = new Dictionary<int, ChannelVisual>();
         public Dictionary<int, Player> Players = new Dictionary<int, Player>();
         TcpClient client = null;
+        Thread reader = null;
         String ImagePath = Path.Combine(Path.GetDirectoryName(typeof(MainForm).Assembly.Location), "images");
 
         public MainForm()
@@ -46,7 +47,7 @@ namespace AndroipWinApp
                 client = new TcpClient();
                 client.Connect(server, port);
                 log("Connected");
-                Thread reader = new Thread(Read);
+                reader = new Thread(Read);
                 reader.IsBackground = true;
                 reader.Start(client);
             }
@@ -79,7 +80,7 @@ namespace AndroipWinApp
                 }
             }
             catch (Exception) { }
-            if (!IsDisposed)
+            if (client != null)
                 BeginInvoke((MethodInvoker)(() => log("Disconnected")));
         }
 
@@ -127,10 +128,14 @@ namespace AndroipWinApp
 
         void Disconnect()
         {
+            TcpClient c = client;
+            client = null;
+            if (c != null)
+                c.Close();
+            if (reader != null)
+                reader.Join(1000);
             foreach (Player p in Players.Values)
                 p.Dispose();
-            if (client != null)
-                client.Close();
         }
 
         void log(String text)
