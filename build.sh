@@ -2,7 +2,7 @@
 # Installs what the build, the tests and the start need, then builds everything.
 set -euo pipefail
 cd "$(dirname "$0")"
-PACKAGES="mono-complete xvfb xauth libspeex1 python3 gcc imagemagick chromium"
+PACKAGES="mono-complete xvfb xauth libspeex1 python3 gcc chromium"
 if ! dpkg -s $PACKAGES >/dev/null 2>&1; then
   apt-get update -qq
   DEBIAN_FRONTEND=noninteractive apt-get install -y -qq $PACKAGES >/dev/null
