@@ -57,7 +57,7 @@ namespace Tests
             Assert.Equal("", (string)row["not"]);
             Assert.Equal(JTokenType.Null, row["yas"].Type);
             Assert.Equal("1.5", (string)row["fiyat"]);
-            Assert.Equal("05/03/2024 02:07:09", (string)row["tarih"]);
+            Assert.Equal("05/03/2024 14:07:09", (string)row["tarih"]);
             Assert.Equal("AQID", (string)row["veri"]);
             Image thumb = Image.FromStream(new MemoryStream(Convert.FromBase64String((string)row["thumb"])));
             Assert.Equal(ImageFormat.Gif, thumb.RawFormat);

@@ -112,6 +112,9 @@ namespace Tests
             Assert.False(player.playing);
             player.putPcmBytes(new byte[2], 0, 2);
             Assert.True(player.playing);
+            WaveOut device = player.PcmPlayer;
+            player.playerStop();
+            Assert.Equal(PlaybackState.Stopped, device.PlaybackState);
             player.Dispose();
         }
 

@@ -101,6 +101,7 @@ namespace Tests
             Mavi.Tool.ComboboxItem item = (Mavi.Tool.ComboboxItem)Mavi.Tool.ComboDoludur("kisi", "id, ad", "ad", "id", "where id = 2").Single();
             Assert.Equal("Ayşe", item.Text);
             Assert.Equal("2", item.Value);
+            Assert.Empty(Mavi.Tool.ComboDoludur("yok", "ad"));
         }
 
         [Fact]

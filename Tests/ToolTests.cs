@@ -52,6 +52,7 @@ namespace Tests
             Assert.Equal(new DateTime(2024, 3, 5), Mavi.Tool.StrToDate("05.03.2024"));
             Assert.Equal(new DateTime(2024, 3, 5), Mavi.Tool.StrToDate("2024-03-05"));
             Assert.Equal(new DateTime(2024, 3, 5), Mavi.Tool.StrToDateTime("5.3.2024"));
+            Assert.Equal(When, Mavi.Tool.StrToDateTime("05.03.2024 14:07:09"));
             Assert.Equal(new DateTime(1800, 1, 1), Mavi.Tool.StrToDate("yarın"));
             Assert.Equal(new DateTime(1800, 1, 1), Mavi.Tool.StrToDateTime("yarın"));
             Assert.Equal(12, Mavi.Tool.StrToIntDef("12", 0));
@@ -69,9 +70,20 @@ namespace Tests
             Assert.Equal(55512, Mavi.Tool.FilterNumber("tel: 555-12"));
             Assert.Equal("1.250,5", Mavi.Tool.FilterNumbersDouble("TL 1.250,5"));
             Assert.Equal(12.0, Mavi.Tool.FilterNumberDouble("x12y"));
-            Assert.Equal("'2024-03-05T14:07:09Z'", Mavi.Tool.TrhGoogle(When));
-            Assert.Equal("'2024-03-05T14:07:09Z'", Mavi.Tool.TrhGoogle("2024-03-05 14:07:09"));
             Assert.Equal("null", Mavi.Tool.TrhGoogle(""));
+            string zone = Environment.GetEnvironmentVariable("TZ");
+            Environment.SetEnvironmentVariable("TZ", "Europe/Istanbul");
+            TimeZoneInfo.ClearCachedData();
+            try
+            {
+                Assert.Equal("'2024-03-05T11:07:09Z'", Mavi.Tool.TrhGoogle(When));
+                Assert.Equal("'2024-03-05T11:07:09Z'", Mavi.Tool.TrhGoogle("2024-03-05 14:07:09"));
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("TZ", zone);
+                TimeZoneInfo.ClearCachedData();
+            }
             Assert.InRange(Mavi.Tool.getMiliseconds() - DateTime.Now.Ticks / TimeSpan.TicksPerMillisecond, -1000, 1000);
         }
 

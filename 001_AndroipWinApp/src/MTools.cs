@@ -119,7 +119,7 @@ namespace AndroipWinApp
                     else if (table.Columns[j].DataType.ToString() == "System.Decimal")
                         jt.putField(table.Columns[j].ColumnName, table.Rows[i][j].ToString().Replace(",", "."));
                     else if (table.Columns[j].DataType.ToString() == "System.DateTime")
-                        jt.putField(table.Columns[j].ColumnName, Convert.ToDateTime(table.Rows[i][j]).ToString("dd/MM/yyyy hh:mm:ss").Replace(".", "/"));
+                        jt.putField(table.Columns[j].ColumnName, Convert.ToDateTime(table.Rows[i][j]).ToString("dd/MM/yyyy HH:mm:ss").Replace(".", "/"));
                     else if (table.Columns[j].DataType.ToString() == "System.String")
                         jt.putField(table.Columns[j].ColumnName, table.Rows[i][j].ToString());
                     else if (table.Columns[j].ColumnName == "thumb")

@@ -150,7 +150,8 @@ namespace AndroipWinApp
                         PcmPlayer.Dispose();
                         PcmPlayer = null;
                         bufferdprovider.ClearBuffer();
-                        memTemp.Position = 0;
+                        lock (memTemp)
+                            memTemp.Position = 0;
 
                        
                     }

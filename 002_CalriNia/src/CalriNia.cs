@@ -172,7 +172,8 @@ namespace CalriNia
         {
             try
             {
-
+                data = null;
+                RowsCount = 0;
                 DataTable datax = new DataTable();
                 SqlCommand Komut = DataConn.CreateCommand();
                 Komut.CommandText = SQL;
@@ -451,7 +452,7 @@ namespace CalriNia
         {
             System.Data.DataTable dt = Mavi.Sql.SQLQuery("select " + Filed + " from " + Table);
           List<ComboboxItem> a = new List<ComboboxItem>();
-            for (int i = 0; i < dt.Rows.Count; i++)
+            for (int i = 0; dt != null && i < dt.Rows.Count; i++)
             {
                 ComboboxItem jj = new ComboboxItem(dt.Rows[i][Filed].ToString().Trim(),"");
                 a.Add(jj);
@@ -462,7 +463,7 @@ namespace CalriNia
         {
             System.Data.DataTable dt = Mavi.Sql.SQLQuery("select " + Field + " from " + Table + " " + whereCond);
             List<ComboboxItem> a = new List<ComboboxItem>();
-            for (int i = 0; i < dt.Rows.Count; i++)
+            for (int i = 0; dt != null && i < dt.Rows.Count; i++)
             {
                 ComboboxItem jj = new ComboboxItem(dt.Rows[i][Field].ToString().Trim(), "");
                 a.Add(jj);
@@ -474,7 +475,7 @@ namespace CalriNia
         {
             System.Data.DataTable dt = Mavi.Sql.SQLQuery("select " + Fileds + " from " + Table + " " + whereCond);
             List<ComboboxItem> a = new List<ComboboxItem>();
-            for (int i = 0; i < dt.Rows.Count; i++)
+            for (int i = 0; dt != null && i < dt.Rows.Count; i++)
             {
                 ComboboxItem jj = new ComboboxItem(dt.Rows[i][KeyField].ToString().Trim(), dt.Rows[i][ValueFiled].ToString().Trim());
                 a.Add(jj);
@@ -488,12 +489,12 @@ namespace CalriNia
                 return "null";
 
 
-            return "'" + Convert.ToDateTime(edit).ToString("yyyy-MM-ddTHH:mm:ssZ") + "'";
+            return "'" + Convert.ToDateTime(edit).ToUniversalTime().ToString("yyyy-MM-ddTHH:mm:ssZ") + "'";
         }
 
         public static String TrhGoogle(DateTime edit)
         {
-            return "'" + edit.ToString("yyyy-MM-ddTHH:mm:ssZ") + "'";
+            return "'" + edit.ToUniversalTime().ToString("yyyy-MM-ddTHH:mm:ssZ") + "'";
         }
 
         #region convert functions
@@ -515,7 +516,8 @@ namespace CalriNia
         {
             try
             {
-                String[] dateFormats = { "dd.MM.yyyy", "dd/MM/yyyy", "yyyy-MM-dd", "yyyy/MM/dd", "dd-MM-yyyy", "dd MMMM yyyy", "dd MMMM", "d MMMM yyyy", "d.M.yyyy", "M/d/yyyy", "d/M/yyyy", "dd MM yyyy", "MM dd yyyy" };
+                String[] dateFormats = { "dd.MM.yyyy", "dd/MM/yyyy", "yyyy-MM-dd", "yyyy/MM/dd", "dd-MM-yyyy", "dd MMMM yyyy", "dd MMMM", "d MMMM yyyy", "d.M.yyyy", "M/d/yyyy", "d/M/yyyy", "dd MM yyyy", "MM dd yyyy",
+                                         "dd.MM.yyyy HH:mm:ss", "dd/MM/yyyy HH:mm:ss", "yyyy-MM-dd HH:mm:ss" };
                 DateTime dt = DateTime.ParseExact(datetime, dateFormats, CultureInfo.CurrentCulture, DateTimeStyles.None);
                 return dt;
             }
