@@ -8,6 +8,6 @@ if ! dpkg -s $PACKAGES >/dev/null 2>&1; then
   DEBIAN_FRONTEND=noninteractive apt-get install -y -qq $PACKAGES >/dev/null
 fi
 dotnet build Backend.sln -nologo -v q
-for dir in 001_AndroipWinApp/bin/Debug/net48 Tests/bin/Debug/net48; do
+for dir in AndroipWinApp/bin/Debug/net48 Tests/bin/Debug/net48; do
   gcc -shared -fPIC -O2 -o $dir/libwinmm.so stubs/winmm/winmm.c -lpthread -ldl
 done

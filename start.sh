@@ -9,7 +9,7 @@ python3 stubs/ptt_server.py serve 9050 stubs/channels.txt & PTT=$!
 python3 stubs/tds_server.py 14330 & TDS=$!
 trap 'kill $PTT $TDS' EXIT
 sleep 1
-cd 001_AndroipWinApp/bin/Debug/net48
+cd AndroipWinApp/bin/Debug/net48
 mkdir -p c:/TalveRio
 export MONO_IOMAP=all PATH="$ROOT/stubs:$PATH"
 if [ -n "${DISPLAY:-}" ]; then mono AndroipWinApp.exe; else xvfb-run -a mono AndroipWinApp.exe; fi
