@@ -131,14 +131,11 @@ namespace AndroipWinApp
                             returnImage = resizeImage(returnImage, 15);
                         }
 
-                        String S = Convert.ToBase64String(imageToByteArray(returnImage));
-                        jt.putField(table.Columns[j].ColumnName, S);
+                        jt.putField(table.Columns[j].ColumnName, Convert.ToBase64String(imageToByteArray(returnImage)));
                     }
                     else if (table.Columns[j].DataType.ToString() == "System.Byte[]")
                     {
-                        String S = Convert.ToBase64String((byte[])table.Rows[i][j]);
-
-                        jt.putField(table.Columns[j].ColumnName, S);
+                        jt.putField(table.Columns[j].ColumnName, Convert.ToBase64String((byte[])table.Rows[i][j]));
 
                     }
                     else
@@ -190,8 +187,7 @@ namespace AndroipWinApp
             byte[] plainText = Encoding.UTF8.GetBytes(text);
             using (ICryptoTransform encryptor = crypto.CreateEncryptor())
             {
-                byte[] cipherText = encryptor.TransformFinalBlock(plainText, 0, plainText.Length);                
-                return cipherText; 
+                return encryptor.TransformFinalBlock(plainText, 0, plainText.Length);
                 
             }
         }
@@ -205,10 +201,9 @@ namespace AndroipWinApp
             crypto.Mode = CipherMode.CBC;
             crypto.Padding = PaddingMode.PKCS7;
 
-            byte[] cipherText = data;
             using (ICryptoTransform decryptor = crypto.CreateDecryptor())
             {
-                byte[] plainText = decryptor.TransformFinalBlock(cipherText, 0, cipherText.Length);                
+                byte[] plainText = decryptor.TransformFinalBlock(data, 0, data.Length);                
                 return Encoding.UTF8.GetString(plainText);               
             }
         }
@@ -219,7 +214,7 @@ namespace AndroipWinApp
             MemoryStream ms = new MemoryStream();
             for (int i = 0; i < data.Count; i++)
             {
-                ms.Write(data[i], 0, (data[i]).Length);
+                ms.Write(data[i], 0, data[i].Length);
             }
             if (ms.Length > 0)
                 return ms.ToArray();

@@ -38,9 +38,6 @@ namespace AndroipWinApp
 
         public Player(object parent)
         {
-            if (PcmPlayer != null)
-                PcmPlayer = null;
-
             Parent = parent;
 
             memDecoded = new MemoryStream();           
@@ -113,7 +110,7 @@ namespace AndroipWinApp
             {
                 if (PcmPlayer == null)
                 {
-                     PcmPlayer = new WaveOut(NAudio.Wave.WaveCallbackInfo.FunctionCallback());
+                     PcmPlayer = new WaveOut(WaveCallbackInfo.FunctionCallback());
                     if (msg_event != null)
                         msg_event("msg", "Player Created", Parent);
                          PcmPlayer.Init(bufferdprovider);
@@ -219,20 +216,20 @@ namespace AndroipWinApp
                 }
                 while (inc < indata.Length)
                 {
-                    byte[] decodedData = new byte[42];
-                    short[] destData = new short[320];
-                    byte[] destData1 = new byte[destData.Length * 2];
+                    byte[] encodedFrame = new byte[42];
+                    short[] decodedSamples = new short[320];
+                    byte[] decodedBytes = new byte[decodedSamples.Length * 2];
 
-                    Buffer.BlockCopy(indata, inc, decodedData, 0, decodedData.Length);
-                    inc += decodedData.Length;
+                    Buffer.BlockCopy(indata, inc, encodedFrame, 0, encodedFrame.Length);
+                    inc += encodedFrame.Length;
 
-                    decoder.Decode(decodedData, 0, decodedData.Length, destData, 0, false);
-                    Buffer.BlockCopy(destData, 0, destData1, 0, destData1.Length);
+                    decoder.Decode(encodedFrame, 0, encodedFrame.Length, decodedSamples, 0, false);
+                    Buffer.BlockCopy(decodedSamples, 0, decodedBytes, 0, decodedBytes.Length);
 
                     if (bufferdprovider.BufferedBytes >= bufferdprovider.BufferLength - 2500)
                         bufferdprovider.ClearBuffer();
 
-                    bufferdprovider.AddSamples(destData1, 0, destData1.Length);
+                    bufferdprovider.AddSamples(decodedBytes, 0, decodedBytes.Length);
 
 
                     timerTick = MTools.getMilis();
@@ -245,7 +242,7 @@ namespace AndroipWinApp
                 if (bufferdprovider.BufferedBytes > PlayBufferLen && !playing)
                 {
                     if (msg_event != null)                        
-                        msg_event("msg", "Player Started/Playing=true/Buffered=" + (bufferdprovider.BufferedBytes), Parent);                    
+                        msg_event("msg", "Player Started/Playing=true/Buffered=" + bufferdprovider.BufferedBytes, Parent);                    
                        start();
                 }
                 if (MTools.getMilis() - timerTick > 4000) {
@@ -266,7 +263,7 @@ namespace AndroipWinApp
             if (bufferdprovider.BufferedBytes > PlayBufferLen && !playing)
             {
                 if (msg_event != null)                    
-                    msg_event("msg", "putPcmBytes=" + (bufferdprovider.BufferedBytes), Parent);
+                    msg_event("msg", "putPcmBytes=" + bufferdprovider.BufferedBytes, Parent);
                 start();
             }
         }
@@ -291,13 +288,13 @@ namespace AndroipWinApp
                 calis = true;
                 long timeBuffer = MTools.getMilis();
                 long totalBuffereFalseTimer = MTools.getMilis();
-                int prveBufferLen = 0;
+                int prevBufferLen = 0;
                 if (msg_event != null) msg_event("msg", "pttReciveStoperTh Started", Parent);
                 while (calis) {
                     if (bufferdprovider.BufferedBytes != 0)
                     {
                         timeBuffer = MTools.getMilis();
-                        prveBufferLen = bufferdprovider.BufferedBytes;
+                        prevBufferLen = bufferdprovider.BufferedBytes;
                     }
                     else
                         totalBuffereFalseTimer = MTools.getMilis();
@@ -309,7 +306,7 @@ namespace AndroipWinApp
                         calis = false;
                     }
 
-                    if (prveBufferLen == bufferdprovider.BufferedBytes && MTools.getMilis() - totalBuffereFalseTimer > 10000)
+                    if (prevBufferLen == bufferdprovider.BufferedBytes && MTools.getMilis() - totalBuffereFalseTimer > 10000)
                     {
                         playing = false;
                         if (msg_event != null)

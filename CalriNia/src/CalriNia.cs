@@ -75,7 +75,6 @@ namespace CalriNia
                     SqlCommand Komut = DataConn1.CreateCommand();
                     Komut.CommandText = SQL;
                     Komut.CommandTimeout = commandTimeout;
-                    SqlDataAdapter dataAdapter = new SqlDataAdapter(Komut);
 
                     return Komut.ExecuteNonQuery();
 
@@ -100,7 +99,6 @@ namespace CalriNia
                     SqlCommand Komut = DataConn.CreateCommand();
                     Komut.CommandText = SQL;
                     Komut.CommandTimeout = commandTimeout;
-                    SqlDataAdapter dataAdapter = new SqlDataAdapter(Komut);
 
                     return Komut.ExecuteNonQuery();
 
@@ -209,8 +207,7 @@ namespace CalriNia
             }
             else
             {
-                key = '\0';
-                return key;
+                return '\0';
             }
         }
 
@@ -454,8 +451,7 @@ namespace CalriNia
           List<ComboboxItem> a = new List<ComboboxItem>();
             for (int i = 0; dt != null && i < dt.Rows.Count; i++)
             {
-                ComboboxItem jj = new ComboboxItem(dt.Rows[i][Filed].ToString().Trim(),"");
-                a.Add(jj);
+                a.Add(new ComboboxItem(dt.Rows[i][Filed].ToString().Trim(),""));
             }
             return a.ToArray();
         }
@@ -465,8 +461,7 @@ namespace CalriNia
             List<ComboboxItem> a = new List<ComboboxItem>();
             for (int i = 0; dt != null && i < dt.Rows.Count; i++)
             {
-                ComboboxItem jj = new ComboboxItem(dt.Rows[i][Field].ToString().Trim(), "");
-                a.Add(jj);
+                a.Add(new ComboboxItem(dt.Rows[i][Field].ToString().Trim(), ""));
             }
             return a.ToArray();
         }
@@ -477,8 +472,7 @@ namespace CalriNia
             List<ComboboxItem> a = new List<ComboboxItem>();
             for (int i = 0; dt != null && i < dt.Rows.Count; i++)
             {
-                ComboboxItem jj = new ComboboxItem(dt.Rows[i][KeyField].ToString().Trim(), dt.Rows[i][ValueFiled].ToString().Trim());
-                a.Add(jj);
+                a.Add(new ComboboxItem(dt.Rows[i][KeyField].ToString().Trim(), dt.Rows[i][ValueFiled].ToString().Trim()));
             }
             return a.ToArray();
         }
@@ -518,8 +512,7 @@ namespace CalriNia
             {
                 String[] dateFormats = { "dd.MM.yyyy", "dd/MM/yyyy", "yyyy-MM-dd", "yyyy/MM/dd", "dd-MM-yyyy", "dd MMMM yyyy", "dd MMMM", "d MMMM yyyy", "d.M.yyyy", "M/d/yyyy", "d/M/yyyy", "dd MM yyyy", "MM dd yyyy",
                                          "dd.MM.yyyy HH:mm:ss", "dd/MM/yyyy HH:mm:ss", "yyyy-MM-dd HH:mm:ss" };
-                DateTime dt = DateTime.ParseExact(datetime, dateFormats, CultureInfo.CurrentCulture, DateTimeStyles.None);
-                return dt;
+                return DateTime.ParseExact(datetime, dateFormats, CultureInfo.CurrentCulture, DateTimeStyles.None);
             }
             catch
             {
@@ -619,7 +612,7 @@ namespace CalriNia
         {
             try
             {
-                return UniqID.ThumbPrint.Value(); ;
+                return UniqID.ThumbPrint.Value();
             }
             catch { return ""; }
 
